@@ -46,7 +46,7 @@ namespace Diagnostics
       LogSubDirectory = string.Format("#{0}_Logs", asmName.Name);
 
       _baseDirectory = Path.Combine(
-          Path.GetDirectoryName(asmName.CodeBase),
+          Path.GetDirectoryName(new Uri(asmName.CodeBase).LocalPath),
           LogSubDirectory);
     }
 

@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Diagnostics;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+  /// <summary>
+  /// Answers the modal window that a call opens, and reads what the static log holds
+  /// </summary>
+  static class Modal
+  {
+    /// <summary>
+    /// Runs show; the first form that opens meanwhile is handed to answer and closed after it.
+    /// Returns that form, or null when none opened.
+    /// </summary>
+    public static Form Answer(Action show, Action<Form> answer)
+    {
+      Form seen = null;
+      Timer timer = new Timer { Interval = 100 };
+      timer.Tick += delegate
+      {
+        seen = Application.OpenForms.Cast<Form>().FirstOrDefault();
+        if (seen == null)
+        {
+          return;
+        }
+
+        timer.Stop();
+        try
+        {
+          answer(seen);
+        }
+        finally
+        {
+          if (seen.Visible)
+          {
+            seen.Close();
+          }
+        }
+      };
+      timer.Start();
+      try
+      {
+        show();
+      }
+      finally
+      {
+        timer.Dispose();
+      }
+
+      return seen;
+    }
+
+    /// <summary>
+    /// The text of Mono's message box form
+    /// </summary>
+    public static string BoxText(Form box)
+    {
+      return (string)BoxField(box, "msgbox_text");
+    }
+
+    /// <summary>
+    /// The kind of alert (Information, Warning, Error, Question) that Mono's message box form takes
+    /// from its icon
+    /// </summary>
+    public static string BoxAlert(Form box)
+    {
+      return BoxField(box, "alert_type").ToString();
+    }
+
+    static object BoxField(Form box, string name)
+    {
+      return box.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+    }
+
+    /// <summary>
+    /// Folder of the logs written by DiagnosticUtils: beside Diagnostics.dll
+    /// </summary>
+    public static string LogFolder
+    {
+      get
+      {
+        return Path.Combine(Path.GetDirectoryName(new Uri(typeof(LogWriter).Assembly.CodeBase).LocalPath), "#Diagnostics_Logs");
+      }
+    }
+
+    /// <summary>
+    /// The lines of every log file whose name fits the pattern
+    /// </summary>
+    public static string[] LogLines(string pattern = "Log_*.txt")
+    {
+      return Directory.GetFiles(LogFolder, pattern).SelectMany(ReadShared).ToArray();
+    }
+
+    /// <summary>
+    /// The lines of a file that a writer still holds open
+    /// </summary>
+    public static string[] ReadShared(string path)
+    {
+      using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+      {
+        return reader.ReadToEnd().Split('\n');
+      }
+    }
+  }
+}
