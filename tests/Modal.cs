@@ -95,6 +95,11 @@ namespace Tests
     /// </summary>
     public static string[] LogLines(string pattern = "Log_*.txt")
     {
+      if (!Directory.Exists(LogFolder))
+      {
+        return new string[0];
+      }
+
       return Directory.GetFiles(LogFolder, pattern).SelectMany(ReadShared).ToArray();
     }
 
