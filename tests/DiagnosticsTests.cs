@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -76,7 +77,7 @@ namespace Tests
     [Fact]
     public void AMessageBoxShowsTheTextWithTheLevelAsCaptionAndIconAndLogsIt()
     {
-      Form box = Modal.Answer(() => DiagnosticUtils.ShowInfoBox("info {0}", _marker), form => { });
+      Form box = Modal.Answer(() => DiagnosticUtils.ShowInfoBox("info {0}", _marker)).Single();
 
       Assert.Equal("Info", box.Text);
       Assert.Equal("info " + _marker, Modal.BoxText(box));
@@ -87,7 +88,7 @@ namespace Tests
     [Fact]
     public void AWarningBoxWithoutArgumentsShowsBracesAsTheyAreAndMayStayOutOfTheLog()
     {
-      Form box = Modal.Answer(() => DiagnosticUtils.ShowWarningBox(false, "{" + _marker + "}"), form => { });
+      Form box = Modal.Answer(() => DiagnosticUtils.ShowWarningBox(false, "{" + _marker + "}")).Single();
 
       Assert.Equal("Warning", box.Text);
       Assert.Equal("{" + _marker + "}", Modal.BoxText(box));
@@ -104,7 +105,7 @@ namespace Tests
       {
         shown = form.Controls[0].Text;
         form.Menu.MenuItems.Cast<MenuItem>().Single(item => item.Text == "Продолжить").PerformClick();
-      });
+      }).Single();
 
       Assert.IsType<DiagnosticsForm>(dialog);
       Assert.Equal("Исключение", dialog.Text);
@@ -120,13 +121,13 @@ namespace Tests
       DiagnosticUtils.IsGuiDisabled = true;
       bool answer = true;
 
-      Form shown = Modal.Answer(() =>
+      List<Form> shown = Modal.Answer(() =>
       {
         DiagnosticUtils.ShowExceptionBox(new InvalidOperationException(_marker), "quiet", false);
         answer = DiagnosticUtils.ShowConfirmationBox("sure " + _marker + "?");
-      }, form => { });
+      });
 
-      Assert.Null(shown);
+      Assert.Empty(shown);
       Assert.False(answer);
       string[] lines = MarkedLines();
       Assert.Equal("System.InvalidOperationException: " + _marker + ">", lines[0]);

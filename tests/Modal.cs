@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,31 +17,34 @@ namespace Tests
   static class Modal
   {
     /// <summary>
-    /// Runs show; the first form that opens meanwhile is handed to answer and closed after it.
-    /// Returns that form, or null when none opened.
+    /// Runs show; each modal form that opens meanwhile is handed to the next answer and closed
+    /// after it. Returns those forms.
     /// </summary>
-    public static Form Answer(Action show, Action<Form> answer)
+    public static List<Form> Answer(Action show, params Action<Form>[] answers)
     {
-      Form seen = null;
+      List<Form> seen = new List<Form>();
       Timer timer = new Timer { Interval = 100 };
       timer.Tick += delegate
       {
-        seen = Application.OpenForms.Cast<Form>().FirstOrDefault();
-        if (seen == null)
+        Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && !seen.Contains(f));
+        if (form == null)
         {
           return;
         }
 
-        timer.Stop();
+        seen.Add(form);
         try
         {
-          answer(seen);
+          if (seen.Count <= answers.Length)
+          {
+            answers[seen.Count - 1](form);
+          }
         }
         finally
         {
-          if (seen.Visible)
+          if (form.Visible)
           {
-            seen.Close();
+            form.Close();
           }
         }
       };
@@ -110,7 +114,7 @@ namespace Tests
     {
       using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
       {
-        return reader.ReadToEnd().Split('\n');
+        return reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
       }
     }
   }
