@@ -111,7 +111,7 @@ namespace Tests
       Assert.Equal("Исключение", dialog.Text);
       Assert.False(dialog.Visible);
       Assert.Equal("failed\n\n" + exception, shown);
-      Assert.EndsWith("[Error]: <failed", Modal.LogLines().Last(line => line.Contains("[Error]: <failed")));
+      Assert.Contains(Modal.LogLines(), line => line.EndsWith("[Error]: <failed"));
       Assert.Single(MarkedLines());
     }
 

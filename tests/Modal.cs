@@ -95,16 +95,16 @@ namespace Tests
     }
 
     /// <summary>
-    /// The lines of every log file whose name fits the pattern
+    /// The lines of every log file that DiagnosticUtils wrote
     /// </summary>
-    public static string[] LogLines(string pattern = "Log_*.txt")
+    public static string[] LogLines()
     {
       if (!Directory.Exists(LogFolder))
       {
         return new string[0];
       }
 
-      return Directory.GetFiles(LogFolder, pattern).SelectMany(ReadShared).ToArray();
+      return Directory.GetFiles(LogFolder, "Log_*.txt").SelectMany(ReadShared).ToArray();
     }
 
     /// <summary>
