@@ -15,11 +15,18 @@ static struct { char name[64]; int state; } devices[MAX_DEVICES];
 static int device_count;
 static int last_handle;
 
-static void remember_state(const char *device, int state)
+/* the device's place in the table, or device_count when it is not there yet */
+static int find_device(const char *device)
 {
     int i;
     for (i = 0; i < device_count && strcmp(devices[i].name, device) != 0; i++)
         ;
+    return i;
+}
+
+static void remember_state(const char *device, int state)
+{
+    int i = find_device(device);
     if (i == MAX_DEVICES)
         return;
     if (i == device_count) {
@@ -59,16 +66,14 @@ int SetDevicePower(const char *device, int flags, int state)
 
 int GetDevicePower(const char *device, int flags, int *state)
 {
-    int i;
-    for (i = 0; i < device_count; i++) {
-        if (strcmp(devices[i].name, device) == 0) {
-            *state = devices[i].state;
-            fprintf(stderr, "GetDevicePower(%s, %d) = D%d\n", device, flags, *state);
-            return ERROR_SUCCESS;
-        }
+    int i = find_device(device);
+    if (i == device_count) {
+        fprintf(stderr, "GetDevicePower(%s, %d): no state set\n", device, flags);
+        return ERROR_FILE_NOT_FOUND;
     }
-    fprintf(stderr, "GetDevicePower(%s, %d): no state set\n", device, flags);
-    return ERROR_FILE_NOT_FOUND;
+    *state = devices[i].state;
+    fprintf(stderr, "GetDevicePower(%s, %d) = D%d\n", device, flags, *state);
+    return ERROR_SUCCESS;
 }
 
 int DevicePowerNotify(const char *device, int state, int flags)
