@@ -75,6 +75,28 @@ namespace Tests
     }
 
     [Fact]
+    public void WithTheGuiDisabledALogFileThatCannotBeMadeIsGivenUpAndLaterWritesGoOn()
+    {
+      DiagnosticUtils.IsGuiDisabled = true;
+      DiagnosticUtils.LogInfo("open");
+      string aside = Modal.LogFolder + "_aside";
+      Directory.Move(Modal.LogFolder, aside);
+      File.WriteAllText(Modal.LogFolder, "");
+      try
+      {
+        DiagnosticUtils.RotateLogs("no folder");
+      }
+      finally
+      {
+        File.Delete(Modal.LogFolder);
+        Directory.Move(aside, Modal.LogFolder);
+      }
+
+      DiagnosticUtils.LogInfo("again {0}", _marker);
+      Assert.Single(MarkedLines());
+    }
+
+    [Fact]
     public void AMessageBoxShowsTheTextWithTheLevelAsCaptionAndIconAndLogsIt()
     {
       Form box = Modal.Answer(() => DiagnosticUtils.ShowInfoBox("info {0}", _marker)).Single();

@@ -333,10 +333,24 @@ namespace Diagnostics
     /// </summary>
     private void Initialize()
     {
-      // Stays uninitialized if either step fails, so the next write tries to create a file again.
-      if ((CreateLogFile()) && (RotateOldLogs()))
+      // Stays uninitialized if either step fails, so the next write tries to create a file again;
+      // a failing step logs through this writer, and that write does not start another try.
+      if (_isInitializing)
       {
-        _isInitialized = true;
+        return;
+      }
+
+      _isInitializing = true;
+      try
+      {
+        if ((CreateLogFile()) && (RotateOldLogs()))
+        {
+          _isInitialized = true;
+        }
+      }
+      finally
+      {
+        _isInitializing = false;
       }
     }
 
@@ -473,6 +487,7 @@ namespace Diagnostics
     readonly string _timeStampTemplate;
 
     bool _isInitialized;
+    bool _isInitializing;
     StreamWriter _streamWriter;
     bool _isLogDirecoryCreated;
     bool _forceLogFolderCreation;
