@@ -31,14 +31,14 @@ namespace Tests
       DiagnosticUtils.LogError("error {0}", _marker);
       DiagnosticUtils.LogFatal("fatal {0}", _marker);
       DiagnosticUtils.LogMessage(LogLevel.Debug, "debug {0}", _marker);
-      DiagnosticUtils.LogException(new InvalidOperationException("broken " + _marker), "while {0}", "testing");
+      DiagnosticUtils.LogException(new InvalidOperationException("broken {" + _marker + "}"), "while {0}", "testing");
 
       string[] lines = MarkedLines();
       Assert.Matches(new Regex(@"^\d\d-\d\d-\d{4} \d\d:\d\d:\d\d \[Info\]: <x 1 " + _marker + ">$"), lines[0]);
       Assert.EndsWith("[Warning]: <warning " + _marker + ">", lines[1]);
       Assert.EndsWith("[Error]: <error " + _marker + ">", lines[2]);
       Assert.EndsWith("[Fatal]: <fatal " + _marker + ">", lines[3]);
-      Assert.StartsWith("System.InvalidOperationException: broken " + _marker, lines[4]);
+      Assert.StartsWith("System.InvalidOperationException: broken {" + _marker + "}", lines[4]);
       Assert.Equal(5, lines.Length);
       Assert.Contains(Modal.LogLines(), line => line.EndsWith("[Error]: <while testing"));
     }
@@ -121,7 +121,7 @@ namespace Tests
     [Fact]
     public void TheExceptionDialogShowsAndLogsTheExceptionUntilContinueIsPicked()
     {
-      Exception exception = new InvalidOperationException(_marker);
+      Exception exception = new InvalidOperationException("{" + _marker + "}");
       string shown = null;
       Form dialog = Modal.Answer(() => DiagnosticUtils.ShowExceptionBox(exception, "failed"), form =>
       {
@@ -145,14 +145,14 @@ namespace Tests
 
       List<Form> shown = Modal.Answer(() =>
       {
-        DiagnosticUtils.ShowExceptionBox(new InvalidOperationException(_marker), "quiet", false);
+        DiagnosticUtils.ShowExceptionBox(new InvalidOperationException("{" + _marker + "}"), "quiet", false);
         answer = DiagnosticUtils.ShowConfirmationBox("sure " + _marker + "?");
       });
 
       Assert.Empty(shown);
       Assert.False(answer);
       string[] lines = MarkedLines();
-      Assert.Equal("System.InvalidOperationException: " + _marker + ">", lines[0]);
+      Assert.Equal("System.InvalidOperationException: {" + _marker + "}>", lines[0]);
       Assert.EndsWith("[Warning]: <ShowConfirmationBox() - can't show confirmation dialog, because GUI is disabled. Dialog message is 'sure " + _marker + "?'>", lines[1]);
       Assert.Equal(2, lines.Length);
     }

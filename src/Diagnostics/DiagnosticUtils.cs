@@ -255,9 +255,9 @@ namespace Diagnostics
 
         if (writeLog)
         {
-            // The already formatted text is passed with no arguments, so braces in the argument
+            // The already formatted text is passed as the argument, so braces in the argument
             // values are not formatted a second time.
-            LogMessage(logLevel, message);
+            LogMessage(logLevel, "{0}", message);
         }
     }
 
@@ -294,7 +294,7 @@ namespace Diagnostics
 
         if (writeLog)
         {
-            LogError(message);
+            LogError("{0}", message);
         }
 
         // With the GUI disabled and writeLog false, the message is still logged below, so the
@@ -310,7 +310,7 @@ namespace Diagnostics
         }
         else if (!writeLog)
         {
-            LogError(message);
+            LogError("{0}", message);
         }
     }
 

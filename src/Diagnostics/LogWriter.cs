@@ -131,7 +131,7 @@ namespace Diagnostics
     public void WriteException(Exception ex, string description, params object[] args)
     {
       string message = string.Format("{0}\n\n{1}", string.Format(description, args), ex);
-      WriteMessage(LogLevel.Error, message);
+      WriteMessage(LogLevel.Error, "{0}", message);
     }
 
     /// <summary>
