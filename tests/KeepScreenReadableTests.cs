@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using KeepScreenReadable;
 using Microsoft.Win32;
@@ -41,6 +42,38 @@ namespace Tests
       File.WriteAllText(InFolder(name), "#!/bin/sh\n" + body + "\n");
       Process.Start("chmod", "+x " + InFolder(name)).WaitForExit();
       return InFolder(name);
+    }
+
+    [DllImport("libc")]
+    static extern int dup(int fd);
+
+    [DllImport("libc")]
+    static extern int dup2(int fd, int toFd);
+
+    [DllImport("libc")]
+    static extern int close(int fd);
+
+    /// <summary>
+    /// The lines that the device writes to stderr while device runs
+    /// </summary>
+    string[] DeviceLines(Action device)
+    {
+      int stderr = dup(2);
+      using (FileStream file = File.Create(InFolder("device.err")))
+      {
+        dup2(file.SafeFileHandle.DangerousGetHandle().ToInt32(), 2);
+        try
+        {
+          device();
+        }
+        finally
+        {
+          dup2(stderr, 2);
+          close(stderr);
+        }
+      }
+
+      return File.ReadAllLines(InFolder("device.err"));
     }
 
     static void WaitFor(Func<bool> condition)
@@ -153,7 +186,13 @@ namespace Tests
     {
       Native.DevicePowerState state = Native.DevicePowerState.Unspecified;
 
-      Assert.True(Native.SetBackLight(false));
+      string[] device = DeviceLines(() =>
+      {
+        Assert.True(Native.SetBackLight(true));
+        Assert.True(Native.SetBackLight(false));
+      });
+      string held = device[0].Substring(device[0].LastIndexOf(' ') + 1);
+      Assert.Equal("ReleasePowerRequirement(" + held + ")", device[1]);
       Assert.Equal(0, Native.GetDevicePower("BKL1:", Native.POWER_NAME, ref state));
       Assert.Equal(Native.DevicePowerState.D4, state);
       Assert.True(Native.ReleaseBackLight());

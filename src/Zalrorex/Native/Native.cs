@@ -124,6 +124,12 @@ namespace Zalrorex.Native
       // instead, which is not checked, so this returns true.
       try
       {
+        // an earlier request is released first, so only the state asked now is held
+        if (_requirement != 0)
+        {
+          ReleaseBackLight();
+        }
+
         if (on)
         {
           // set backlight to full power
@@ -152,9 +158,9 @@ namespace Zalrorex.Native
     {
       try
       {
-        // Only the most recent handle is stored, so calling SetBackLight twice without a release
-        // leaves the earlier request held.
+        // Only the most recent handle is stored; it is forgotten once released.
         ReleasePowerRequirement(_requirement);
+        _requirement = 0;
         return true;
       }
       catch (Exception exception)
