@@ -73,13 +73,6 @@ namespace KeepScreenReadable
           // Blocks the calling thread until the application exits; the screen is restored only
           // after that.
           appProcess.WaitForExit();
-
-          // The script is stopped only when the application started and ran to exit; after a start
-          // failure it keeps running.
-          if (backgroundTaskProcess != null && !backgroundTaskProcess.HasExited)
-          {
-            backgroundTaskProcess.Kill();
-          }
         }
         catch (Exception exception)
         {
@@ -89,6 +82,12 @@ namespace KeepScreenReadable
       else
       {
         Diagnostics.DiagnosticUtils.LogError("应用程序未找到: '{0}'                 ", appPath);
+      }
+
+      // The script is stopped when the application has exited, failed to start or was not found.
+      if (backgroundTaskProcess != null && !backgroundTaskProcess.HasExited)
+      {
+        backgroundTaskProcess.Kill();
       }
 
       // возвращаем на место первоначальный экранный поворот
