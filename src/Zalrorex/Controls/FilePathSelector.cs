@@ -34,7 +34,7 @@ namespace Zalrorex.Controls
 
         /// <summary>
         /// Chooses which dialog the select button opens; any value outside the two enum members
-        /// makes the click handler throw, and that exception is swallowed there.
+        /// makes the click handler throw, and that exception is logged there.
         /// </summary>
         private SelectorType _selector;
         private string _initialFileName;
@@ -251,7 +251,7 @@ namespace Zalrorex.Controls
         private void _btnSelect_Click(object sender, EventArgs e)
         {
             // Every failure here, including a bad Selector value or a dialog exception, is caught
-            // and dropped, so a click can end with no result and no event.
+            // and logged, so a click can end with no result and no event.
             try
             {
 
@@ -262,38 +262,40 @@ namespace Zalrorex.Controls
                             // The dialog takes its starting values from the properties at the
                             // moment of the click; later property changes do not affect an open
                             // dialog.
-                            OpenFileDialog dialog = new OpenFileDialog
+                            using (OpenFileDialog dialog = new OpenFileDialog
                                                     {
                                                         FileName = InitialFileName,
                                                         Filter = Filter,
                                                         InitialDirectory = InitialDirecory
-                                                    };
-
-                            // LastResult is stored before the OK check, so a Cancel still replaces
-                            // the previous result.
-                            LastResult = dialog.ShowDialog();
-                            if (LastResult == DialogResult.OK)
+                                                    })
                             {
-                                SelectedPath = dialog.FileName;
-                                OnPathSelected();
+                                // LastResult is stored before the OK check, so a Cancel still replaces
+                                // the previous result.
+                                LastResult = dialog.ShowDialog();
+                                if (LastResult == DialogResult.OK)
+                                {
+                                    SelectedPath = dialog.FileName;
+                                    OnPathSelected();
+                                }
                             }
                             break;
                         }
 
                     case SelectorType.SaveFile:
                         {
-                            SaveFileDialog dialog = new SaveFileDialog
+                            using (SaveFileDialog dialog = new SaveFileDialog
                                                     {
                                                         FileName = InitialFileName,
                                                         Filter = Filter,
                                                         InitialDirectory = InitialDirecory
-                                                    };
-
-                            LastResult = dialog.ShowDialog();
-                            if (LastResult == DialogResult.OK)
+                                                    })
                             {
-                                SelectedPath = dialog.FileName;
-                                OnPathSelected();
+                                LastResult = dialog.ShowDialog();
+                                if (LastResult == DialogResult.OK)
+                                {
+                                    SelectedPath = dialog.FileName;
+                                    OnPathSelected();
+                                }
                             }
                             break;
                         }
@@ -302,8 +304,9 @@ namespace Zalrorex.Controls
 																							throw new ArgumentOutOfRangeException();
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Diagnostics.DiagnosticUtils.LogException(exception);
             }
 
 
