@@ -301,12 +301,13 @@ namespace Diagnostics
         // exception is recorded in every case.
         if (!IsGuiDisabled)
         {
-            DiagnosticsForm dlg = new DiagnosticsForm
+            using (DiagnosticsForm dlg = new DiagnosticsForm
                 {
                     Text = "Исключение"
-                };
-
-            dlg.ShowMessage(message);
+                })
+            {
+                dlg.ShowMessage(message);
+            }
         }
         else if (!writeLog)
         {

@@ -199,7 +199,7 @@ namespace Diagnostics
         Initialize();
 
         WriteMessageImpl(LogLevel.Info, "记录旋转完成.               ");
-        return true;
+        return IsInitialized;
       }
       catch (Exception exception)
       {
@@ -299,6 +299,12 @@ namespace Diagnostics
       {
         InitializeFileName();
         EnsureLogsDirectoryExists();
+
+        // a writer left open by an earlier try is closed before the new file is opened
+        if (_streamWriter != null)
+        {
+          _streamWriter.Close();
+        }
 
         // FileMode.Create truncates any file with the same timestamp name, so two rotations within
         // one second share a file.
