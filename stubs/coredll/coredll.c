@@ -1,8 +1,8 @@
 /*
- * Stand-in for the device: Windows CE's coredll.dll (CoreDll.dll) and aygshell.dll, with each entry
+ * Stand-in for the device: Windows CE's coredll.dll and aygshell.dll, with each entry
  * point that Zalrorex.Native imports. Nothing is switched: every call writes one line naming it and
  * its arguments to stderr, power requirements get new handles and device states are remembered.
- * Built by Zalrorex.csproj as libcoredll.so, libCoreDll.so and libaygshell.so.
+ * Built by Zalrorex.csproj as libcoredll.so and libaygshell.so.
  */
 #include <stdio.h>
 #include <string.h>

@@ -47,7 +47,7 @@ namespace Zalrorex.Native
     /// <summary>
     /// Reset system idle timer
     /// </summary>
-    [DllImport("CoreDll.dll")]
+    [DllImport("coredll.dll")]
     public static extern void SystemIdleTimerReset();
 
     /// <summary>
@@ -91,7 +91,7 @@ namespace Zalrorex.Native
     /// <summary>
     /// Notify power policy
     /// </summary>
-    [DllImport("CoreDll.dll", SetLastError = false)]
+    [DllImport("coredll.dll", SetLastError = false)]
     public static extern bool PowerPolicyNotify(int dwMessage, int onOrOff);
 
     #endregion Imports
