@@ -14,7 +14,7 @@ namespace Diagnostics
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.MainMenu _mainMenu;
-        private System.Windows.Forms.MenuItem menuItem1;
+        private System.Windows.Forms.MenuItem _continueMenuItem;
         private System.Windows.Forms.TextBox _textBox;
 
         #endregion Fields
@@ -43,17 +43,17 @@ namespace Diagnostics
 
         #region EventHandlers
 
-        #region MenuItem1.Click
+        #region ContinueMenuItem.Click
 
         /// <summary>
         /// Обработчик пункта меню «Продолжить»
         /// </summary>
-        private void menuItem1_Click(object sender, System.EventArgs e)
+        private void _continueMenuItem_Click(object sender, System.EventArgs e)
         {
             Close();
         }
 
-        #endregion MenuItem1.Click
+        #endregion ContinueMenuItem.Click
 
         #endregion
 
@@ -82,18 +82,18 @@ namespace Diagnostics
         private void InitializeComponent()
         {
             this._mainMenu = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this._continueMenuItem = new System.Windows.Forms.MenuItem();
             this._textBox = new System.Windows.Forms.TextBox();
             this.SuspendLayout();
             // 
             // _mainMenu
             // 
-            this._mainMenu.MenuItems.Add(this.menuItem1);
+            this._mainMenu.MenuItems.Add(this._continueMenuItem);
             // 
-            // menuItem1
+            // _continueMenuItem
             // 
-            this.menuItem1.Text = "Продолжить";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this._continueMenuItem.Text = "Продолжить";
+            this._continueMenuItem.Click += new System.EventHandler(this._continueMenuItem_Click);
             // 
             // _textBox
             // 
