@@ -120,8 +120,7 @@ namespace KeepScreenReadable
     /// <returns></returns>
     private static ScreenOrientation GetScreenRotation()
     {
-      ScreenOrientation orientation = SystemSettings.ScreenOrientation;
-      return orientation;
+      return SystemSettings.ScreenOrientation;
     }
 
     /// <summary>
@@ -197,7 +196,7 @@ namespace KeepScreenReadable
 
     #endregion Static members
 
-    #region Static members
+    #region Static fields
 
     /// <summary>
     /// Исходная ориентация экрана
@@ -209,6 +208,6 @@ namespace KeepScreenReadable
     /// </summary>
     static Timer _backlightResetTimer;
 
-    #endregion Static members
+    #endregion Static fields
   }
 }
