@@ -330,8 +330,8 @@ namespace Diagnostics
     private void InitializeFileName()
     {
       // For example "Log_2000-01-31_12`30`45.txt"; the timestamp is taken to the second.
-      string message = string.Format(_nameTemplate, DateTime.Now.ToString(_timeStampTemplate));
-      FilePath = Path.Combine(_baseDirectory, message);
+      string fileName = string.Format(_nameTemplate, DateTime.Now.ToString(_timeStampTemplate));
+      FilePath = Path.Combine(_baseDirectory, fileName);
     }
 
     /// <summary>
